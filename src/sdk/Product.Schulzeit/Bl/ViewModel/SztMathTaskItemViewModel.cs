@@ -1,0 +1,12 @@
+using AlveFen.Common.Mvc;
+
+namespace AlveFen.Product.Schulzeit.ViewModel
+{
+	public class SztMathTaskItemViewModel : RichViewModel
+	{
+		protected override void OnCreate()
+		{
+			base.OnCreate();
+		}
+	}
+}
