@@ -120,7 +120,7 @@ namespace AlveFen.Product.Schulzeit.Model
 					default:
 						throw new InvalidOperationException($"Unknown operation {operation}");
 				}
-			} while (iterations < 20 && (Result == 0 || task.Items.Cast<SztMathTaskItem>().Any(item => item.Expression == Expression)));
+			} while (iterations < 20 && (Result == 0 || task.Items.Cast<SztMathTaskItem>().Any(item => item != this && item.Expression == Expression)));
 		}
 
 		public override void Start()

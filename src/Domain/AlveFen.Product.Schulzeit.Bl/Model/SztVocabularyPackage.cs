@@ -16,7 +16,7 @@ namespace AlveFen.Product.Schulzeit.Model
             MetaSession.InsertReferenceInstance<SztVocabulary>(this, voc => voc.CopyFrom(vocabulary, true));
         }
 
-        public void CopyTo(SztVocabulary vocabulary, bool allowDuplicates)
+        public void CopyTo(SztVocabulary vocabulary, bool allowDuplicates = false)
         {
             foreach(var item in Items)
             {
