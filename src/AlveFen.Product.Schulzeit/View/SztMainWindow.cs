@@ -113,19 +113,19 @@ namespace AlveFen.Product.Schulzeit.View
 
         public bool ConfirmMessage(string caption, string text, MessageType type)
         {
-            return MessageBox.Show(this, text, caption, MessageBoxButtons.YesNo, Icon(type)) == DialogResult.Yes;
+            return MessageBox.Show(this, text, caption, MessageBoxButtons.YesNo, MessageIcon(type)) == DialogResult.Yes;
         }
 
         public bool ConfirmMessage(string caption, string text, out bool cancel, MessageType type)
         {
-            var result = MessageBox.Show(this, text, caption, MessageBoxButtons.YesNoCancel, Icon(type));
+            var result = MessageBox.Show(this, text, caption, MessageBoxButtons.YesNoCancel, MessageIcon(type));
             cancel = result == DialogResult.Cancel;
             return result == DialogResult.Yes;
         }
 
         public void ShowMessage(string caption, string text, MessageType type)
         {
-            MessageBox.Show(this, text, caption, MessageBoxButtons.OK, Icon(type));
+            MessageBox.Show(this, text, caption, MessageBoxButtons.OK, MessageIcon(type));
         }
 
         public bool OpenFile(string filterName, string extension, out string filePath)
@@ -158,7 +158,7 @@ namespace AlveFen.Product.Schulzeit.View
 
         public void ApplicationExit() => Close();
 
-        private static MessageBoxIcon Icon(MessageType type)
+        private static MessageBoxIcon MessageIcon(MessageType type)
         {
             switch (type)
             {
