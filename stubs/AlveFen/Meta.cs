@@ -142,6 +142,13 @@ namespace AlveFen.FFrx.Common
                    .Where(c => c != null).Distinct().ToList();
         }
 
+        // The value of a member, or null where the object cannot give it yet (its getter throws), as a binding shows it.
+        public static object ReadValue(PropertyInfo property, object obj)
+        {
+            try { return property.GetValue(obj); }
+            catch (TargetInvocationException) { return null; }
+        }
+
         public static object ConvertTo(object value, Type type)
         {
             var target = Nullable.GetUnderlyingType(type) ?? type;

@@ -285,7 +285,7 @@ namespace AlveFen.FFrx.Mvc
                 return null;
 
             var property = (Observable is DataObject ? MetaSession.Column(Observable.GetType(), name) : null) ?? Observable.GetType().GetProperty(name);
-            return property?.GetValue(Observable);
+            return property == null ? null : MetaSession.ReadValue(property, Observable);
         }
 
         public override bool TryGetMember(GetMemberBinder binder, out object result)

@@ -40,7 +40,7 @@ namespace AlveFen.FFrx.Persistence.Xml
 
             foreach (var (property, column) in MetaSession.Columns(type).Where(c => c.Column.Usage.HasFlag(MetaUsage.Persistence)))
             {
-                var value = property.GetValue(obj);
+                var value = MetaSession.ReadValue(property, obj);
                 if (value != null)
                     element.SetAttributeValue(column.FieldName ?? property.Name, TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value));
             }

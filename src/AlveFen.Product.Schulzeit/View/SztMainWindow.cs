@@ -23,6 +23,7 @@ namespace AlveFen.Product.Schulzeit.View
         private readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
         private readonly Timer timer = new Timer { Interval = 300 };
         private SztMainViewModel model;
+        private bool showing;
 
         public SztMainWindow()
         {
@@ -32,7 +33,7 @@ namespace AlveFen.Product.Schulzeit.View
             Controls.Add(menu);
             MainMenuStrip = menu;
 
-            tabs.SelectedIndexChanged += (s, e) => (tabs.SelectedTab?.Tag as SztProjectViewModel)?.ProjectContext?.Select();
+            tabs.SelectedIndexChanged += (s, e) => { if (!showing) { (tabs.SelectedTab?.Tag as SztProjectViewModel)?.ProjectContext?.Select(); } };
             timer.Tick += (s, e) => SztViews.RefreshCommands();
         }
 
@@ -64,8 +65,10 @@ namespace AlveFen.Product.Schulzeit.View
         {
             Text = Convert.ToString(model["Title"]);
             var active = tabs.TabPages.Cast<TabPage>().FirstOrDefault(t => t.Tag == model.ActivePage);
+            showing = true;
             if (active != null)
             { tabs.SelectedTab = active; }
+            showing = false;
         }
 
         private void ShowPages()
@@ -74,6 +77,9 @@ namespace AlveFen.Product.Schulzeit.View
 
             foreach (var tab in tabs.TabPages.Cast<TabPage>().Where(t => !pages.Contains(t.Tag)).ToList())
             {
+                //Mono verträgt das Entfernen der gewählten Registerkarte nicht: erst eine andere wählen
+                if (tabs.SelectedTab == tab && tabs.TabCount > 1)
+                { tabs.SelectedIndex = tabs.SelectedIndex == 0 ? 1 : tabs.SelectedIndex - 1; }
                 tabs.TabPages.Remove(tab);
                 tab.Dispose();
             }
@@ -83,8 +89,10 @@ namespace AlveFen.Product.Schulzeit.View
                 var tab = new TabPage { Tag = page, Text = Convert.ToString(page["Title"]) };
                 tab.Controls.Add(SztViews.Create(page));
                 page.PropertyChanged += (s, e) => { if (!tab.IsDisposed) { tab.Text = Convert.ToString(page["Title"]); } };
+                showing = true;
                 tabs.TabPages.Add(tab);
                 tabs.SelectedTab = tab;
+                showing = false;
             }
         }
 

@@ -132,15 +132,18 @@ namespace AlveFen.Product.Schulzeit.View
 
         private static Control ColumnsPanel(MvcViewModel viewModel, string caption, IEnumerable<string> fields)
         {
-            var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill };
+            var group = new GroupBox { Text = caption, Width = 560 };
+            var top = 20;
             foreach (var field in fields)
             {
-                table.Controls.Add(new Label { Text = Label(field), AutoSize = true, Anchor = AnchorStyles.Left });
-                table.Controls.Add(Editor(viewModel, field, MetaSession.Column(viewModel.Observable.GetType(), field).PropertyType));
+                var editor = Editor(viewModel, field, MetaSession.Column(viewModel.Observable.GetType(), field).PropertyType);
+                editor.Location = new Point(200, top);
+                group.Controls.Add(new Label { Text = Label(field), Location = new Point(10, top + 3), Width = 185 });
+                group.Controls.Add(editor);
+                top += 28;
             }
 
-            var group = new GroupBox { Text = caption, AutoSize = true, Width = 560 };
-            group.Controls.Add(table);
+            group.Height = top + 8;
             return group;
         }
 
@@ -153,7 +156,7 @@ namespace AlveFen.Product.Schulzeit.View
         {
             var list = new ListView { View = System.Windows.Forms.View.Details, FullRowSelect = true, HideSelection = false, Dock = DockStyle.Fill };
             foreach (var column in columns)
-            { list.Columns.Add(Label(column), 220); }
+            { list.Columns.Add(Label(column), 300); }
             return list;
         }
 
