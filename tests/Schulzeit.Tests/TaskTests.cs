@@ -50,6 +50,9 @@ namespace AlveFen.Product.Schulzeit.Tests
             Assert.Equal(0x8000, item["SolveStateColor"]);
 
             WaitFor(() => task.IsFinished && !task.IsRunning);
+            var spoken = Spoken();
+            Assert.Single(spoken, ((SztMathTaskItem)item.Observable).Result.ToString());
+            Assert.Single(spoken, UI.GetResourceString("Label_Successful"));
             Assert.Single(task.Items);
             Assert.False(Command("Task", "CmdStart").CanExecute());
             task.Start();
@@ -70,6 +73,21 @@ namespace AlveFen.Product.Schulzeit.Tests
             var late = (SztMathTaskItem)task.Items.Last();
             Assert.Equal(SztSolveState.Failed, late.SolveState);
             Assert.Null(late.FinalResult);
+            var spoken = Spoken();
+            Assert.Single(spoken, ((SztMathTaskItem)wrong.Observable).FinalResult.ToString());
+            Assert.Equal(2, spoken.Count(s => s == UI.GetResourceString("Label_Failed")));
+        }
+
+        [Fact]
+        public void AnAnsweredItemIsNotSolvedAgainWhenTheTaskGoesOn()
+        {
+            Start();
+            var item = Items(1)[0];
+            item.Start();
+            item.MetaSession.SetValue(item, "CurrentResult", item.Result);
+            item.Solve();
+            item.Continue();
+            Assert.Single(Spoken(), item.Result.ToString());
         }
 
         [Fact]

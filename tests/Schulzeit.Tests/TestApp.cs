@@ -66,6 +66,8 @@ namespace AlveFen.Product.Schulzeit.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
+            Environment.SetEnvironmentVariable("SCHULZEIT_SPOKEN", FilePath("spoken.txt"));
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../..")) + ":" + Environment.GetEnvironmentVariable("PATH"));
             var controller = SztAppController.GetInstance();
             controller.UIMediator = UI;
             controller.Startup();
@@ -89,6 +91,7 @@ namespace AlveFen.Product.Schulzeit.Tests
             UI.Answers.Clear();
             UI.Files.Clear();
             UI.Messages.Clear();
+            Spoken();
             UI.Exited = false;
         }
 
@@ -99,6 +102,14 @@ namespace AlveFen.Product.Schulzeit.Tests
         }
 
         public static string FilePath(string name) => Path.Combine(Folder, name);
+
+        // What the program has spoken since the last call (the espeak-ng helper logs it).
+        public static string[] Spoken()
+        {
+            var spoken = File.Exists(FilePath("spoken.txt")) ? File.ReadAllLines(FilePath("spoken.txt")) : new string[0];
+            File.Delete(FilePath("spoken.txt"));
+            return spoken;
+        }
 
         public static void WaitFor(Func<bool> condition, int seconds = 15)
         {

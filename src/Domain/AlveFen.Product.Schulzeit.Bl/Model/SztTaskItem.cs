@@ -59,7 +59,7 @@ namespace AlveFen.Product.Schulzeit.Model
 
         public void Continue()
         {
-            if (RemainingTime == 0)
+            if (SolveState == SztSolveState.Pending && RemainingTime == 0)
                 Solve();
             else if(priorRemainingTime != RemainingTime)
             {
