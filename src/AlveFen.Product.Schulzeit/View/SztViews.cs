@@ -184,14 +184,20 @@ namespace AlveFen.Product.Schulzeit.View
                 if (list.Tag != null)
                 { return; }
 
-                foreach (ListViewItem item in list.Items)
+                //Erst nach dem Klick übernehmen: die Änderung füllt die Liste neu, die angeklickte Zeile ginge verloren
+                list.BeginInvoke(new Action(() =>
                 {
-                    var viewModel = (MvcViewModel)item.Tag;
-                    if (item.Selected && !viewModel.IsSelected)
-                    { context.Select(viewModel.Observable); }
-                    else if (!item.Selected && viewModel.IsSelected)
-                    { context.UnSelect(viewModel.Observable); }
-                }
+                    if (list.IsDisposed)
+                    { return; }
+
+                    foreach (var (viewModel, selected) in list.Items.Cast<ListViewItem>().Select(i => ((MvcViewModel)i.Tag, i.Selected)).ToList())
+                    {
+                        if (selected && !viewModel.IsSelected)
+                        { context.Select(viewModel.Observable); }
+                        else if (!selected && viewModel.IsSelected)
+                        { context.UnSelect(viewModel.Observable); }
+                    }
+                }));
             };
         }
 
