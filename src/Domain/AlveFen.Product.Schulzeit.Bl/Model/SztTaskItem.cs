@@ -59,7 +59,7 @@ namespace AlveFen.Product.Schulzeit.Model
 
         public void Continue()
         {
-            if (SolveState == SztSolveState.Pending && RemainingTime == 0)
+            if (RemainingTime == 0 && SolveState == SztSolveState.Pending)
                 Solve();
             else if(priorRemainingTime != RemainingTime)
             {
