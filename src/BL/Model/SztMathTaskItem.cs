@@ -208,7 +208,7 @@ namespace AlveFen.Product.Schulzeit.Model
 				}
 				if (Operand1 == Operand2 && Operand2 > 1)
 				{
-					Operand2 -= Randomize(1, Operand2);
+					Operand2 -= Randomize(1, GetSomeParent<SztProject>().MathOptions.SubtractionCarrying ? Operand2 : Operand2 % 10);
 				}
 				Result = Operand1 - Operand2;
 			}
