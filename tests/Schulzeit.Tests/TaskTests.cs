@@ -22,10 +22,10 @@ namespace AlveFen.Product.Schulzeit.Tests
             return context;
         }
 
-        // The running task's current item, answered through the task view and solved.
+        // The running task's current item, once started, answered through the task view and solved.
         private static MvcViewModel Answer(Func<SztTaskItem, object> answer)
         {
-            WaitFor(() => TaskPage["CurrentItem"] is MvcViewModel item && (bool)TaskPage["AtWork"]);
+            WaitFor(() => TaskPage["CurrentItem"] is MvcViewModel item && (bool)TaskPage["AtWork"] && ((SztTaskItem)item.Observable).SolveState == SztSolveState.Pending);
             var current = (MvcViewModel)TaskPage["CurrentItem"];
             current["CurrentResult"] = answer((SztTaskItem)current.Observable);
             Command("Task", SztTaskCommand.CmdSolve).Execute();
@@ -69,7 +69,7 @@ namespace AlveFen.Product.Schulzeit.Tests
             var wrong = Answer(i => ((SztMathTaskItem)i).Result + 1);
             Assert.Equal(0xFF, wrong["SolveStateColor"]);
 
-            WaitFor(() => task.IsFinished);
+            WaitFor(() => task.IsFinished && !task.IsRunning);
             var late = (SztMathTaskItem)task.Items.Last();
             Assert.Equal(SztSolveState.Failed, late.SolveState);
             Assert.Null(late.FinalResult);
@@ -110,8 +110,12 @@ namespace AlveFen.Product.Schulzeit.Tests
             var task = NewMathTask();
             WaitFor(() => task.CurrentItem != null);
 
+            // The stopped thread has tidied up when it tells the task view that the task has no item.
+            var stopped = false;
+            TaskPage.PropertyChanged += (s, e) => stopped |= e.PropertyName == "AtWork" && task.CurrentItem == null;
             Command("Task", "CmdStop").Execute();
-            WaitFor(() => task.CurrentItem == null);
+            WaitFor(() => stopped);
+            Assert.Null(task.CurrentItem);
             Assert.False(task.IsRunning);
             Assert.Empty(task.Items);
 
