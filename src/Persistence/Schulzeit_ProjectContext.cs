@@ -171,8 +171,8 @@ namespace AlveFen.Product.Schulzeit.Controller
 
 		public void New()
 		{
-			if (Project != null)
-				Close();
+			if (Project != null && !Close())
+				return;
 
 			alternativeFileName = String.Format("new {0}", ++newcount);
 			Project = MetaSession.CreateInstance<SztProject>(this);
@@ -196,8 +196,8 @@ namespace AlveFen.Product.Schulzeit.Controller
 					}
 				}
 
-				if (Project != null)
-					Close();
+				if (Project != null && !Close())
+					return;
 
 				using (new ProgressExecution("Progress_DocumentOpen", new String[] { filePath }))
 				{

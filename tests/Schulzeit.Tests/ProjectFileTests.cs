@@ -47,7 +47,9 @@ namespace AlveFen.Product.Schulzeit.Tests
         public void SaveAsWritesEverythingAndOpenShowsItAsSaved()
         {
             Start();
-            var context = SaveAs(Filled(), "round.szt");
+            var context = Filled();
+            context.Project.Vocabulary.Items.Last().MissSpellings.AddRange(new[] { "Hunt", "Hundt" });
+            SaveAs(context, "round.szt");
 
             Assert.Equal("round.szt", context.FileName);
             Assert.Equal("round.szt", Main.ActivePage["Title"]);
@@ -61,6 +63,7 @@ namespace AlveFen.Product.Schulzeit.Tests
             Assert.NotSame(context, opened);
             Assert.Equal(5, opened.Project.MathOptions.ItemCount);
             Assert.Equal(new[] { "Haus", "Baum", "Hund" }, opened.Project.Vocabulary.Items.Select(i => i.Value));
+            Assert.Equal(new[] { "Hunt", "Hundt" }, opened.Project.Vocabulary.Items.Last().MissSpellings);
             Assert.IsType<SztMathTaskItem>(opened.Project.Tasks.OfType<SztMathTask>().Single().Items.Single());
             Assert.IsType<SztVocabularyTaskItem>(opened.Project.Tasks.OfType<SztVocabularyTask>().Single().Items.Single());
             Assert.False(opened.HaveChanges);

@@ -37,7 +37,7 @@ namespace AlveFen.Product.Schulzeit.Model
             {
                 MissSpellings.Clear();
 
-                foreach(var miss in value.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+                foreach(var miss in value.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(m => m.Trim()))
                 {
                     if (!MissSpellings.Contains(miss))
                         MissSpellings.Add(miss);

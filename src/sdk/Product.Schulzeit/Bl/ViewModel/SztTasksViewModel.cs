@@ -17,7 +17,7 @@ namespace AlveFen.Product.Schulzeit.ViewModel
 		{
 			base.OnCreate();
 
-			RegisterReferenceInjection("CurrentItem", "Items");
+			RegisterReferenceInjection("CurrentItem", "Tasks");
 		}
 	}
 }
