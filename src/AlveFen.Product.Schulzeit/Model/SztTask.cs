@@ -49,14 +49,14 @@ namespace AlveFen.Product.Schulzeit.Model
 
             if (!CheckConditions())
             {
-                var uIMediator = Common.App.AppController.GetInstance().UIMediator;
-                var caption = uIMediator.GetResourceString("Label_Task", "");
-                var conflict = uIMediator.GetResourceString("Message_Task_Conditions_Conflict", "");
-                uIMediator.ShowMessage(caption, conflict, Common.App.MessageType.Error);
+                var mediator = Common.App.AppController.GetInstance().UIMediator;
+                var caption = mediator.GetResourceString("Label_Task", "");
+                var conflict = mediator.GetResourceString("Message_Task_Conditions_Conflict", "");
+                mediator.ShowMessage(caption, conflict, Common.App.MessageType.Error);
                 return;
             }
 
-            var task = new Task(new Action(() =>
+            var task = new Task(() =>
             {
                 running.Set();
                 CurrentItem = null;
@@ -88,7 +88,7 @@ namespace AlveFen.Product.Schulzeit.Model
                 }
 
                 RefreshObserver();
-            }), TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning);
 
             task.Start();
         }

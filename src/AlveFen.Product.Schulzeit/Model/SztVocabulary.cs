@@ -17,16 +17,11 @@ namespace AlveFen.Product.Schulzeit.Model
 
         public void CopyFrom(SztVocabulary vocabulary, bool allowDuplicates)
         {
-            using (var itor = vocabulary.Items.GetEnumerator())
+            foreach (var item in vocabulary.Items)
             {
-                while (itor.MoveNext())
+                if (allowDuplicates || !Items.Any(i => i.Value == item.Value))
                 {
-                    var item = itor.Current;
-
-                    if (allowDuplicates || !Items.Any(i => i.Value == item.Value))
-                    {
-                        MetaSession.InsertReferenceInstance<SztVocabularyItem>(this, i => i.CopyFrom(item));
-                    }
+                    MetaSession.InsertReferenceInstance<SztVocabularyItem>(this, i => i.CopyFrom(item));
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace AlveFen.Product.Schulzeit.Model
         public override SztTaskItem InsertItem()
         {
             var item = MetaSession.InsertReferenceInstance<SztVocabularyTaskItem>(this);
-            (item as SztVocabularyTaskItem).GenerateRandom();
+            item.GenerateRandom();
             return item;
         }
 

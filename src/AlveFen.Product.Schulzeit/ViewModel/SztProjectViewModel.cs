@@ -19,7 +19,7 @@ namespace AlveFen.Product.Schulzeit.ViewModel
 			MvcContext = (SztProjectContext)((SztProject)Observable).Parent;
 			Navigation = new MvcViewModelNavigation(this);
 
-			RegisterValueInjection("Title", (p, v) => ((dynamic)p).Observable.ProjectContext.FileName);
+			RegisterValueInjection("Title", (p, v) => p.Observable.ProjectContext.FileName);
 
 			AsDynamic.CloseCommand = new SztProjectCommand("CmdDocumentClose") { TargetObject = this };
 			AsDynamic.ClosePageCommand = new SztCommonCommand("CmdPageClose") { TargetObject = this };

@@ -25,10 +25,9 @@ namespace AlveFen.Product.Schulzeit.Controller
 
         protected bool AskDeleteEntry(string captionResourceKey)
         {
-            var uIMediator = AppController.GetInstance().UIMediator;
             var caption = UIMediator.GetResourceString(captionResourceKey, "");
             var ask = UIMediator.GetResourceString("Message_Ask_Delete_Item", "");
-            return uIMediator.ConfirmMessage(caption, ask, MessageType.Question);
+            return UIMediator.ConfirmMessage(caption, ask, MessageType.Question);
         }
     }
 }

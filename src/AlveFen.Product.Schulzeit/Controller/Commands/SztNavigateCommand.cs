@@ -42,10 +42,10 @@ namespace AlveFen.Product.Schulzeit.Controller
             {
                 if (MvcContext != null)
                 {
-                    var mvm = MvcContext.Observers.OfType<SztProjectViewModel>().SingleOrDefault();
+                    var projectPage = MvcContext.Observers.OfType<SztProjectViewModel>().SingleOrDefault();
 
-                    if (mvm != null)
-                    { return mvm.Navigation; }
+                    if (projectPage != null)
+                    { return projectPage.Navigation; }
                 }
 
                 return null;

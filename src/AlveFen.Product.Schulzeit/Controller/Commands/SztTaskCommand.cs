@@ -40,9 +40,9 @@ namespace AlveFen.Product.Schulzeit.Controller
             switch (Key)
             {
                 case "CmdDelete": return !ProjectContext.Selected.IsEmpty<SztTask>();
-                case "CmdStart": var ts1 = ProjectContext.Selected.SelectSingle<SztTask>(); return ts1 != null && !ts1.IsRunning && !ts1.IsFinished;
-                case "CmdStop": var ts2 = ProjectContext.Selected.SelectSingle<SztTask>(); return ts2 != null && ts2.IsRunning;
-                case CmdSolve: var ti = ProjectContext.Selected.SelectSingle<SztTask>()?.CurrentItem; return ti != null && !ti.IsFinished;
+                case "CmdStart": var taskToStart = ProjectContext.Selected.SelectSingle<SztTask>(); return taskToStart != null && !taskToStart.IsRunning && !taskToStart.IsFinished;
+                case "CmdStop": var taskToStop = ProjectContext.Selected.SelectSingle<SztTask>(); return taskToStop != null && taskToStop.IsRunning;
+                case CmdSolve: var currentItem = ProjectContext.Selected.SelectSingle<SztTask>()?.CurrentItem; return currentItem != null && !currentItem.IsFinished;
 
                 default:
                     return false;
@@ -65,8 +65,8 @@ namespace AlveFen.Product.Schulzeit.Controller
                 case "CmdStop": ProjectContext.Selected.SelectSingle<SztTask>().Stop(); break;
 
                 case CmdSolve:
-                    var ti = ProjectContext.Selected.SelectSingle<SztTask>().CurrentItem;
-                    ti?.Solve(); 
+                    var currentItem = ProjectContext.Selected.SelectSingle<SztTask>().CurrentItem;
+                    currentItem?.Solve(); 
                     break;
             }
         }

@@ -73,24 +73,24 @@ namespace AlveFen.Product.Schulzeit.Controller
                     break;
 
                 case "CmdImport":
-                    if (ProjectContext.ImportDetailsFromFile(ProjectContext, out SztVocabularyPackage sppi))
-                    { sppi.CopyTo(ProjectContext.Project.Vocabulary); }
+                    if (ProjectContext.ImportDetailsFromFile(ProjectContext, out SztVocabularyPackage importedPackage))
+                    { importedPackage.CopyTo(ProjectContext.Project.Vocabulary); }
                     break;
 
                 case "CmdExport":
-                    var sp = ProjectContext.MetaSession.CreateInstance<SztVocabularyPackage>(ProjectContext);
-                    sp.InsertCopyFrom(ProjectContext.Project.Vocabulary);
-                    ProjectContext.ExportDetailsToFile(sp);
+                    var package = ProjectContext.MetaSession.CreateInstance<SztVocabularyPackage>(ProjectContext);
+                    package.InsertCopyFrom(ProjectContext.Project.Vocabulary);
+                    ProjectContext.ExportDetailsToFile(package);
                     break;
 
                 case "CmdDownload":
                     var ui = AppController.GetInstance().UIMediator;
-                    var ttit = ui.GetResourceString("Label_Vocabulary");
-                    var mesg = ui.GetResourceString("Message_Vocabulary_Download");
-                    if (!ui.ConfirmMessage(ttit, mesg, MessageType.Question)) { return; }
+                    var caption = ui.GetResourceString("Label_Vocabulary");
+                    var message = ui.GetResourceString("Message_Vocabulary_Download");
+                    if (!ui.ConfirmMessage(caption, message, MessageType.Question)) { return; }
 
-                    if (ProjectContext.DownloadDetails(ProjectContext, out SztVocabularyPackage spdo))
-                    { spdo.CopyTo(ProjectContext.Project.Vocabulary); }
+                    if (ProjectContext.DownloadDetails(ProjectContext, out SztVocabularyPackage downloadedPackage))
+                    { downloadedPackage.CopyTo(ProjectContext.Project.Vocabulary); }
                     break;
             }
         }

@@ -42,8 +42,8 @@ namespace AlveFen.Product.Schulzeit.Controller
             switch (Key)
             {
                 case CmdNewVocabularyTask: return true;
-                case CmdSpeakWord: var svts = ProjectContext.Selected.SelectSingle<SztVocabularyTask>(); var stit = svts?.CurrentItem as SztVocabularyTaskItem; return stit != null && !string.IsNullOrEmpty(stit.Result) && !stit.IsFinished;
-                case CmdSpeakSentence: var svtz = ProjectContext.Selected.SelectSingle<SztVocabularyTask>(); var ztit = svtz?.CurrentItem as SztVocabularyTaskItem; return ztit != null && !string.IsNullOrEmpty(ztit.Result) && !ztit.IsFinished;
+                case CmdSpeakWord: var wordTask = ProjectContext.Selected.SelectSingle<SztVocabularyTask>(); var wordItem = wordTask?.CurrentItem as SztVocabularyTaskItem; return wordItem != null && !string.IsNullOrEmpty(wordItem.Result) && !wordItem.IsFinished;
+                case CmdSpeakSentence: var sentenceTask = ProjectContext.Selected.SelectSingle<SztVocabularyTask>(); var sentenceItem = sentenceTask?.CurrentItem as SztVocabularyTaskItem; return sentenceItem != null && !string.IsNullOrEmpty(sentenceItem.Result) && !sentenceItem.IsFinished;
 
                 default:
                     return false;
@@ -60,24 +60,24 @@ namespace AlveFen.Product.Schulzeit.Controller
                         ProjectContext.MetaSession.InsertReferenceInstance<SztVocabularyTask>(
                         ProjectContext.Project));
 
-                    DispatchUI(new Action(() =>
+                    DispatchUI(() =>
                     {
                         CommandSet["Navigate"]["CmdNavigateToTask"].Execute();
                         CommandSet["Task"]["CmdStart"].Execute();
-                    }));
+                    });
 
                     break;
 
                 case CmdSpeakWord:
-                    var svts = ProjectContext.Selected.SelectSingle<SztVocabularyTask>();
-                    SztVocabularyTaskItem stit = svts?.CurrentItem as SztVocabularyTaskItem;
-                    stit?.SpeakResult();
+                    var wordTask = ProjectContext.Selected.SelectSingle<SztVocabularyTask>();
+                    SztVocabularyTaskItem wordItem = wordTask?.CurrentItem as SztVocabularyTaskItem;
+                    wordItem?.SpeakResult();
                     break;
 
                 case CmdSpeakSentence:
-                    var svtz = ProjectContext.Selected.SelectSingle<SztVocabularyTask>();
-                    var ztit = svtz?.CurrentItem as SztVocabularyTaskItem;
-                    ztit?.SpeakSentence();
+                    var sentenceTask = ProjectContext.Selected.SelectSingle<SztVocabularyTask>();
+                    var sentenceItem = sentenceTask?.CurrentItem as SztVocabularyTaskItem;
+                    sentenceItem?.SpeakSentence();
                     break;
             }
         }
